@@ -1,7 +1,7 @@
 /*
  * Holds one name group as read from the config: the faction defs and tech levels it applies to,
  * and its name lists. GenerateName draws a first name by gender, falls back to neutral names, and
- * adds a random last name.
+ * adds a random last name and a nickname from Nick.txt, drawn with the chance in the settings.
  */
 using RimWorld;
 using Verse;
@@ -25,6 +25,7 @@ namespace MyNamesMod
         public readonly List<string> FemaleFirsts = new List<string>();
         public readonly List<string> NeutralFirsts = new List<string>();
         public readonly List<string> Lasts = new List<string>();
+        public readonly List<string> Nicks = new List<string>();
 
         public NameTriple GenerateName(Gender gender)
         {
@@ -34,9 +35,10 @@ namespace MyNamesMod
             if (firstName == null) return null;
 
             string lastName = Lasts.Count > 0 ? Lasts[Rand.Range(0, Lasts.Count)] : string.Empty;
-            // The first name is also passed as the nickname. lastName stays empty when the group
-            // has no last names.
-            return new NameTriple(firstName, firstName, lastName);
+            // Without a drawn nickname the first name is passed as the nickname. lastName stays
+            // empty when the group has no last names.
+            string nick = Nicks.Count > 0 && Rand.Chance(MyNamesModMod.Settings.nickChance) ? Nicks[Rand.Range(0, Nicks.Count)] : firstName;
+            return new NameTriple(firstName, nick, lastName);
         }
 
         private string PickFirst(Gender gender)

@@ -90,6 +90,7 @@ namespace MyNamesMod
             LoadInto(folder, "First_Female.txt", group.FemaleFirsts);
             LoadInto(folder, "First_Neutral.txt", group.NeutralFirsts);
             LoadInto(folder, "Last.txt", group.Lasts);
+            LoadInto(folder, "Nick.txt", group.Nicks);
         }
 
         private static void LoadInto(string folder, string fileName, List<string> target)

@@ -1,9 +1,10 @@
 /*
  * Harmony patches that apply the name groups. GeneratePawnName is replaced for humanlike pawns
  * whose group yields a name. The Name setter swaps in a fresh group name whenever an assigned
- * NameTriple's first or last name is not in the pawn's group lists. It leaves the name alone while
- * the pawn-naming dialog is open during play. Starting or loading a game clears the resolver cache
- * and then rereads the registry.
+ * NameTriple's first or last name is not in the pawn's group lists and the group can draw one. It
+ * leaves the name alone while the pawn-naming dialog is open during play. The full name reads
+ * "Nick First Last" while the name-order setting is on. Starting or loading a game clears the
+ * resolver cache and then rereads the registry.
  */
 using HarmonyLib;
 using RimWorld;
@@ -87,9 +88,21 @@ namespace MyNamesMod
                 if (!isValidFirst || !isValidLast)
                 {
                     // Replaces first name, nickname and last name together with a new draw from
-                    // the same group.
-                    value = group.GenerateName(__instance.gender);
+                    // the same group; the assigned name stays when the group has none to draw.
+                    value = group.GenerateName(__instance.gender) ?? value;
                 }
+            }
+        }
+
+        // ПОРЯДОК ІМЕНІ: Прізвисько → Ім'я → Прізвище
+        [HarmonyPatch(typeof(NameTriple), nameof(NameTriple.ToStringFull), MethodType.Getter)]
+        public static class NameOrderPatch
+        {
+            [HarmonyPostfix]
+            public static void Postfix(NameTriple __instance, ref string __result)
+            {
+                if (MyNamesModMod.Settings.changeNameDisplayOrder && __instance.Nick != __instance.First)
+                    __result = $"{__instance.Nick} {__instance.First} {__instance.Last}";
             }
         }
 
