@@ -26,10 +26,10 @@ public static class Program
         string modFolder = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
         Mod.SettingsFolder = Path.GetFullPath(args.Length > 1 ? args[1] : "Settings");
 
-        var assemblies = Directory.GetFiles(Path.Combine(modFolder, "Assemblies"), "*.dll").Select(Assembly.LoadFrom).ToList();
-        foreach (Type t in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsSubclassOf(typeof(Mod)) && !t.IsAbstract))
+        var types = Directory.GetFiles(Path.Combine(modFolder, "Assemblies"), "*.dll").Select(Assembly.LoadFrom).SelectMany(a => a.GetTypes()).ToList();
+        foreach (Type t in types.Where(t => t.IsSubclassOf(typeof(Mod)) && !t.IsAbstract))
             Mods.Add((Mod)Activator.CreateInstance(t, new ModContentPack(modFolder)));
-        foreach (Type t in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsDefined(typeof(StaticConstructorOnStartupAttribute), false)))
+        foreach (Type t in types.Where(t => t.IsDefined(typeof(StaticConstructorOnStartupAttribute), false)))
             RuntimeHelpers.RunClassConstructor(t.TypeHandle);
 
         string line;
